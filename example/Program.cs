@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Data.SqlClient;
 using System.Linq;
 using DAL;
 
@@ -9,7 +10,7 @@ namespace Example
 {
     /// <summary>
     /// Does the host program's part: points the DAL at a database, stores a vehicle's measurement
-    /// and reads it back. Usage: Example.exe SQLITE_FILE
+    /// and reads it back. Usage: Example.exe SQLITE_FILE [SQLSERVER_CONNECTION_STRING]
     /// </summary>
     internal static class Program
     {
@@ -17,10 +18,14 @@ namespace Example
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("usage: Example.exe SQLITE_FILE");
+                Console.WriteLine("usage: Example.exe SQLITE_FILE [SQLSERVER_CONNECTION_STRING]");
                 return 2;
             }
             RunSQLite(args[0]);
+            if (args.Length > 1)
+            {
+                RunSqlServer(args[1]);
+            }
             return 0;
         }
 
@@ -88,6 +93,51 @@ namespace Example
             Print("result of " + vin, dal.SelectTMeasureResultByTime(vin, "0000", "9999"));
             Print("measured values of " + vin, dal.SelectTMeasureDataByCarIDAndMPN(vin, "P1"));
             PrintStatistics(dal.SelectMeasureValuebyMeasureNameAndSize("P1", "X", 100), 0.5, -0.5);
+        }
+
+        private static void RunSqlServer(string connStr)
+        {
+            SQLHelper.connStr = connStr;
+            try
+            {
+                SQLHelper.ExecuteQuery("select COUNT(*) from MaintenanceInfo", CommandType.Text);
+            }
+            catch (SqlException)
+            {
+                // A new database has no tables yet.
+                SQLHelper.ExecuteNonQuery(Schema("SqlServer.sql"), CommandType.Text);
+            }
+            TMeasureMSSQLDAL dal = new TMeasureMSSQLDAL();
+            string vin = "LSV" + DateTime.Now.ToString("yyyyMMddHHmmss");
+            string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            Console.WriteLine("SQL Server:");
+
+            dal.InsertTMeasureResult(new TMeasureResultModel { CarID = vin, CarType = "A1", SumMeasureItems = 10, GoodMeasureItems = 10, NoGoodMeasureItems = 0, RejectMeasureItems = 0, FPY = "100%", MeasureDate = date, Result = 1, Remark = "" });
+            Print("newest result", dal.SelectNewestTMeasureResult());
+            Console.WriteLine("results stored: " + dal.SelectTMeasureResultCount() + ", car type of " + vin + ": " + dal.SelectCarTypeByVIN(vin));
+
+            if (!dal.CheckMeaPointNameExit("A1", "P1", "X"))
+            {
+                dal.InsertTTolerance(new TToleranceModel { CarType = "A1", MeasurePointName = "P1", DimensionName = "X", TolLower = -0.5, TolUpper = 0.5, CreateTime = date, Remark = "" });
+            }
+            Print("tolerance A1/P1/X", dal.SelectOneToleranceByCondition("A1", "P1", "X"));
+            if (!dal.CheckRangeNameExit("A1", "R1"))
+            {
+                dal.InsertNewRange(new TRangeModel { CarType = "A1", RangeName = "R1", RangePoint = "P1", RangeLower = -1, RangeUpper = 1, CreateTime = date, Remark = "" });
+            }
+            Print("ranges of A1", dal.SelectRangeByCarType("A1"));
+
+            dal.updateMaintenceInfoEmpty();
+            for (int station = 1; station <= 7; station++)
+            {
+                if (station > 1)
+                {
+                    dal.updateMaintenceInfo("empty", station - 1);
+                }
+                dal.updateMaintenceInfo(vin, station);
+                Console.WriteLine("station " + station + " holds: " + dal.SelectMaintenanceStationVINbyStationNo(station) +
+                                  (station > 1 ? ", station " + (station - 1) + ": " + dal.SelectMaintenanceStationVINbyStationNo(station - 1) : ""));
+            }
         }
 
         private static void PrintStatistics(DataTable values, double usl, double lsl)
