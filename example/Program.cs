@@ -114,6 +114,9 @@ namespace Example
 
             dal.InsertTMeasureResult(new TMeasureResultModel { CarID = vin, CarType = "A1", SumMeasureItems = 10, GoodMeasureItems = 10, NoGoodMeasureItems = 0, RejectMeasureItems = 0, FPY = "100%", MeasureDate = date, Result = 1, Remark = "" });
             Print("newest result", dal.SelectNewestTMeasureResult());
+            // 1 when the bulk copy succeeded, -1 after its error dialog.
+            Console.WriteLine("bulk insert of measured values: " + dal.InsertTMeasureDatabyDataTable(MeasuredValues(vin, date)) +
+                              ", read back: " + dal.SelectTMeasureDataByVIN(vin).Rows.Count + " row(s)");
             Console.WriteLine("results stored: " + dal.SelectTMeasureResultCount() + ", car type of " + vin + ": " + dal.SelectCarTypeByVIN(vin));
 
             if (!dal.CheckMeaPointNameExit("A1", "P1", "X"))

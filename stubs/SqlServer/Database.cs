@@ -16,6 +16,7 @@ namespace SqlServerStandIn
     {
         public List<string> Names;
         public List<ColumnType> Types;
+        public List<bool> Identity;
         public List<object[]> Rows = new List<object[]>();
         public int Count = -1;
         public string Error;
@@ -34,8 +35,11 @@ namespace SqlServerStandIn
         private static readonly Regex Identity = new Regex(@"\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+primary\s+key)?", RegexOptions.IgnoreCase);
         private static readonly Regex CaseSensitiveLike = new Regex(@"\blike\s+'((?:[^']|'')*)'\s+collate\s+\w+_CS_\w*", RegexOptions.IgnoreCase);
         private static readonly Regex Dml = new Regex(@"^(insert|update|delete)\b", RegexOptions.IgnoreCase);
+        private static readonly Regex CreateProcedure = new Regex(@"^\s*create\s+proc(?:edure)?\s+(\S+).*?\bas\s+(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         private readonly SQLiteConnection conn;
+        // Stored procedures by name, kept while the stand-in runs.
+        private readonly Dictionary<string, string> procedures = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public Database(string file)
         {
@@ -51,6 +55,12 @@ namespace SqlServerStandIn
             List<Result> results = new List<Result>();
             lock (conn)
             {
+                Match procedure = CreateProcedure.Match(batch);
+                if (procedure.Success)
+                {
+                    procedures[Unquote(procedure.Groups[1].Value)] = procedure.Groups[2].Value;
+                    return results;
+                }
                 foreach (string statement in Split(batch))
                 {
                     try
@@ -65,6 +75,98 @@ namespace SqlServerStandIn
                 }
             }
             return results;
+        }
+
+        /// <summary>
+        /// Runs a stored procedure's statements with the call's parameters; null if there is none of that name.
+        /// </summary>
+        public List<Result> ExecuteProcedure(string name, List<Parameter> parameters)
+        {
+            string body;
+            lock (conn)
+            {
+                if (!procedures.TryGetValue(Unquote(name), out body))
+                {
+                    return null;
+                }
+            }
+            return Execute(body, parameters);
+        }
+
+        /// <summary>
+        /// SqlBulkCopy's question: @@trancount, the table's columns (identity marked) with no rows,
+        /// and a row per column of (colid, name, tds_collation, collation_name).
+        /// </summary>
+        public List<Result> DescribeForBulkCopy(string table)
+        {
+            List<Result> results = Execute("select 0", new List<Parameter>());
+            results.AddRange(Execute("select * from " + table + " where 1 = 0", new List<Parameter>()));
+            Result metadata = results[1];
+            if (metadata.Error != null)
+            {
+                return results;
+            }
+            Result collations = new Result
+            {
+                Names = new List<string> { "colid", "name", "tds_collation", "collation_name" },
+                Types = new List<ColumnType> { ColumnType.Int, ColumnType.NVarChar, ColumnType.NVarChar, ColumnType.NVarChar }
+            };
+            metadata.Identity = new List<bool>();
+            foreach (object[] column in Execute("PRAGMA table_info(" + Unquote(table) + ")", new List<Parameter>())[0].Rows)
+            {
+                // cid, name, type, notnull, dflt_value, pk: an integer key is the identity.
+                collations.Rows.Add(new object[] { Convert.ToInt32(column[0]) + 1, column[1], DBNull.Value, DBNull.Value });
+                metadata.Identity.Add(Convert.ToInt32(column[5]) == 1 && string.Equals((string)column[2], "integer", StringComparison.OrdinalIgnoreCase));
+            }
+            results.Add(collations);
+            return results;
+        }
+
+        /// <summary>
+        /// Inserts the rows of an insert bulk, in one transaction; the count, or the error.
+        /// </summary>
+        public Result BulkInsert(string table, List<string> names, List<object[]> rows)
+        {
+            List<string> values = new List<string>();
+            for (int i = 0; i < names.Count; i++)
+            {
+                values.Add("@p" + i);
+            }
+            string sql = "insert into " + table + " ([" + string.Join("], [", names) + "]) values (" + string.Join(", ", values) + ")";
+            lock (conn)
+            {
+                try
+                {
+                    using (SQLiteTransaction tran = conn.BeginTransaction())
+                    using (SQLiteCommand cmd = new SQLiteCommand(sql, conn, tran))
+                    {
+                        foreach (object[] row in rows)
+                        {
+                            cmd.Parameters.Clear();
+                            for (int i = 0; i < row.Length; i++)
+                            {
+                                cmd.Parameters.AddWithValue("@p" + i, row[i] ?? DBNull.Value);
+                            }
+                            cmd.ExecuteNonQuery();
+                        }
+                        tran.Commit();
+                    }
+                    return new Result { Count = rows.Count };
+                }
+                catch (Exception ex)
+                {
+                    return new Result { Error = ex.Message, ErrorNumber = 50000 };
+                }
+            }
+        }
+
+        /// <summary>
+        /// [dbo].[Name] or dbo.Name as Name.
+        /// </summary>
+        private static string Unquote(string name)
+        {
+            string last = name.Substring(name.LastIndexOf('.') + 1);
+            return last.Trim('[', ']');
         }
 
         /// <summary>

@@ -40,6 +40,16 @@ namespace DAL.Tests
             return new TToleranceModel { CarType = "A1", MeasurePointName = point, DimensionName = "X", TolLower = lower, TolUpper = 1, CreateTime = "2026-01-01", Remark = "" };
         }
 
+        private static DataTable Table(params string[] columns)
+        {
+            DataTable dt = new DataTable();
+            foreach (string column in columns)
+            {
+                dt.Columns.Add(column);
+            }
+            return dt;
+        }
+
         private static string[] Column(DataTable dt, string name)
         {
             return dt.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
@@ -148,6 +158,116 @@ namespace DAL.Tests
 
             Assert.Equal(new[] { "0.1" }, Column(dal.SelectTMeasureDataByCarIDAndMPN("vin001", "P1"), "MeasureValue"));
             Assert.Equal(new[] { "p1" }, Column(dal.SelectMeasureItems("VIN", "p"), "MeasPointName"));
+        }
+
+        [Fact]
+        public void MeasuredValues_AreBulkInserted_ByColumnName_AndSelected()
+        {
+            // Another column order than the table's, and a column that is not mapped.
+            DataTable dt = Table("MeasureValue", "CarID", "Extra", "CarType", "MeasPointName", "DimensionName", "NormalValue", "LowerTolVal", "UpperTolVal", "MeasureItemResult", "MeasureDate", "Remark");
+            dt.Rows.Add("0.1", "VIN001", "x", "A1", "P1", "G", "0", "-1", "1", "OK", "2026-01-01", "");
+            dt.Rows.Add("0.2", "VIN001", "x", "A1", "P2", "G", "0", "-1", "1", "OK", "2026-01-01", "");
+            dt.Rows.Add("0.3", "VIN002", "x", "A1", "P1", "G", "0", "-1", "1", "NG", "2026-01-02", "");
+
+            Assert.Equal(1, dal.InsertTMeasureDatabyDataTable(dt));
+
+            DataTable byVIN = dal.SelectTMeasureDataByVIN("VIN001");
+            Assert.Equal(new[] { "A1", "A1" }, Column(byVIN, "CarType"));
+            Assert.Equal(new[] { "P1", "P2" }, Column(byVIN, "MeasPointName"));
+            Assert.Equal("0.2", dal.SelectOneMeasureValueByCondition("VIN001", "P2"));
+            Assert.Equal("NoFind", dal.SelectOneMeasureValueByCondition("VIN001", "P2", "X"));
+            Assert.Equal(new[] { "0.3" }, Column(dal.SelectMeasureValuebyMeasureNameAndSize("P1", "G", 1), "MeasureValue"));
+            Assert.Equal(2, dal.SelectAllMeasPointName().Rows.Count);
+            Assert.Equal(new[] { "VIN002" }, Column(dal.SelectTMeasureDataByCarIDAndTime("VIN", "2026-01-02", "2026-01-02"), "CarID"));
+        }
+
+        [Fact]
+        public void Ranges_AndRangeData_AreStoredSelectedAndDeleted()
+        {
+            Assert.Equal(1, dal.InsertNewRange(new TRangeModel { CarType = "A1", RangeName = "R1", RangePoint = "P1", RangeLower = -1, RangeUpper = 1, CreateTime = "2026-01-01", Remark = "" }));
+            Assert.True(dal.CheckRangeNameExit("A1", "R1"));
+            TRangeModel changed = new TRangeModel { CarType = "A1", RangeName = "R2", RangePoint = "P1", RangeLower = -2, RangeUpper = 2, CreateTime = "2026-01-02", Remark = "" };
+            changed.Id = Convert.ToInt32(dal.SelectAllRangeByCondition("A", "R").Rows[0]["Id"]);
+            Assert.Equal(1, dal.UpdateTRange(changed));
+            Assert.False(dal.CheckRangeNameExit("A1", "R1"));
+            Assert.Equal(-2.0, dal.SelectRangeByCarType("A1").Rows[0]["RangeLower"]);
+            Assert.Equal(1, dal.DeleteOneRange(changed.Id.ToString()));
+            Assert.Equal(0, dal.SelectAllRangeByCondition("", "").Rows.Count);
+
+            DataTable dt = Table("CarID", "RangeName", "RangeValue", "RangeLowUpp", "Result", "CreateTime", "Remark");
+            dt.Rows.Add("VIN001", "R1", "0.5", "-1/1", "OK", "2026-01-01", "");
+            dt.Rows.Add("VIN001", "R2", "1.5", "-1/1", "NG", "2026-01-01", "");
+            Assert.Equal(1, dal.InsertTRangeDatabyDataTable(dt));
+            Assert.Equal(new[] { "0.5", "1.5" }, Column(dal.SelectRangeDatabyCarID("VIN001"), "RangeValue"));
+            Assert.Equal(2, dal.DeleteRangeData("VIN001"));
+            Assert.Equal(0, dal.SelectRangeDatabyCarID("VIN001").Rows.Count);
+        }
+
+        [Fact]
+        public void PlainSQL_RunsWithAndWithoutParameters_AndADataSetHoldsATablePerSelect()
+        {
+            Assert.Equal(1, SQLHelper.ExecuteNonQuery("insert into TTempSaveVIN (CarVIN) values ('VIN001')", CommandType.Text));
+            Assert.Equal(1, SQLHelper.ExecuteNonQuery("insert into TTempSaveVIN (CarVIN) values (@v)", new[] { new SqlParameter("@v", "VIN002") }, CommandType.Text));
+            Assert.Equal(2, SQLHelper.ExecuteQuery("select CarVIN from TTempSaveVIN", CommandType.Text).Rows.Count);
+            Assert.Equal("VIN002", SQLHelper.ExecuteQuery("select CarVIN from TTempSaveVIN where Id = @id", new[] { new SqlParameter("@id", 2) }, CommandType.Text).Rows[0][0]);
+
+            DataSet ds = SQLHelper.ExecuteDs("select CarVIN from TTempSaveVIN; select Station1PartID from MaintenanceInfo");
+            Assert.Equal(2, ds.Tables.Count);
+            Assert.Equal(2, ds.Tables[0].Rows.Count);
+            Assert.Equal("empty", ds.Tables[1].Rows[0][0]);
+        }
+
+        [Fact]
+        public void StoredProcedures_RunWithTheirParameters()
+        {
+            SQLHelper.ExecuteNonQuery("create procedure AddVIN @CarVIN nvarchar(50) as insert into TTempSaveVIN (CarVIN) values (@CarVIN)", CommandType.Text);
+            SQLHelper.ExecuteNonQuery("create procedure FindVIN @CarVIN nvarchar(50) as select Id, CarVIN from TTempSaveVIN where CarVIN = @CarVIN", CommandType.Text);
+            SQLHelper.ExecuteNonQuery("create procedure AllVINs as select CarVIN from TTempSaveVIN", CommandType.Text);
+
+            Assert.Equal(1, SQLHelper.ExecuteNonQuery("AddVIN", new[] { new SqlParameter("@CarVIN", "VIN001") }, CommandType.StoredProcedure));
+            SQLHelper.ExecuteNonQuery("AddVIN", new[] { new SqlParameter("@CarVIN", "VIN002") }, CommandType.StoredProcedure);
+            DataSet ds = SQLHelper.RunProcedure("FindVIN", new[] { new SqlParameter("@CarVIN", "VIN002") }, "Found");
+            Assert.Equal("VIN002", ds.Tables["Found"].Rows.Cast<DataRow>().Single()["CarVIN"]);
+            Assert.Equal(2, SQLHelper.ExecuteQuery("AllVINs", CommandType.StoredProcedure).Rows.Count);
+
+            SqlException ex = Assert.Throws<SqlException>(() => SQLHelper.ExecuteQuery("NoSuchProcedure", CommandType.StoredProcedure));
+            Assert.Equal(2812, ex.Number);
+        }
+
+        [Fact]
+        public void BulkInserts_MapByName_OrByOrdinalWithTheIdentityGenerated()
+        {
+            DataTable workpieces = Table("WorkpieceID", "DrawerID", "WorkpieceType", "TrayType", "WorkpieceStatus", "WorkpiecePos");
+            workpieces.Rows.Add("W1", "D1", "T1", "Tray1", "new", "1");
+            SQLHelper.TWorkpieceListToSQLServer(workpieces);
+
+            // By ordinal the first column meets Id, whose value the server generates.
+            DataTable byOrdinal = Table("Id", "WorkpieceID", "DrawerID", "WorkpieceType", "TrayType", "WorkpieceStatus", "WorkpiecePos");
+            byOrdinal.Rows.Add("99", "W2", "D2", "T2", "Tray2", "done", "2");
+            SQLHelper.SqlBulkCopyInsert("TWorkpieceList", byOrdinal);
+
+            DataTable stored = SQLHelper.ExecuteQuery("select Id, WorkpieceID, WorkpiecePos from TWorkpieceList order by Id", CommandType.Text);
+            Assert.Equal(new[] { "1 W1 1", "2 W2 2" }, stored.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+        }
+
+        [Fact]
+        public void AConnectionThatCannotOpen_ShowsItsDialogOnlyOnce_AndTheCommandFails()
+        {
+            int before = SQLHelper.iFlag;
+            string connStr = SQLHelper.connStr;
+            // The dialog has been shown once already; no test waits on one.
+            SQLHelper.iFlag = 1;
+            SQLHelper.connStr = "Data Source=127.0.0.1,1;User ID=sa;Password=test;Connect Timeout=2";
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => dal.SelectTMeasureResultCount());
+                Assert.Equal(1, SQLHelper.iFlag);
+            }
+            finally
+            {
+                SQLHelper.iFlag = before;
+                SQLHelper.connStr = connStr;
+            }
         }
     }
 }
