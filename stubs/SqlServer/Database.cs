@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn
 {
-    internal enum ColumnType { Int, BigInt, Float, NVarChar }
+    internal enum ColumnType { Int, Float, NVarChar }
 
     /// <summary>
     /// What one statement gave: a result set (Names is set), a row count (Count >= 0), or an error.
@@ -170,7 +170,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Splits at semicolons outside quotes, brackets and comments, and drops the comments.
+        /// Splits at semicolons outside string literals and -- comments, and drops the comments.
         /// </summary>
         private static List<string> Split(string batch)
         {
@@ -179,10 +179,9 @@ namespace SqlServerStandIn
             for (int i = 0; i < batch.Length; i++)
             {
                 char c = batch[i];
-                if (c == '\'' || c == '"' || c == '[')
+                if (c == '\'')
                 {
-                    char close = c == '[' ? ']' : c;
-                    int end = batch.IndexOf(close, i + 1);
+                    int end = batch.IndexOf(c, i + 1);
                     end = end < 0 ? batch.Length - 1 : end;
                     current.Append(batch, i, end - i + 1);
                     i = end;
@@ -192,12 +191,6 @@ namespace SqlServerStandIn
                     int end = batch.IndexOf('\n', i);
                     i = end < 0 ? batch.Length : end;
                     current.Append('\n');
-                }
-                else if (c == '/' && i + 1 < batch.Length && batch[i + 1] == '*')
-                {
-                    int end = batch.IndexOf("*/", i + 2, StringComparison.Ordinal);
-                    i = end < 0 ? batch.Length : end + 1;
-                    current.Append(' ');
                 }
                 else if (c == ';')
                 {
@@ -265,14 +258,13 @@ namespace SqlServerStandIn
         private static ColumnType TypeOf(string declared, List<object[]> rows, int column)
         {
             string d = (declared ?? "").ToLowerInvariant();
-            bool any = false, text = false, real = false, big = false;
+            bool any = false, text = false, real = false;
             foreach (object[] row in rows)
             {
                 object v = row[column];
                 any |= !(v is DBNull);
                 text |= v is string;
                 real |= v is double;
-                big |= v is long && ((long)v > int.MaxValue || (long)v < int.MinValue);
             }
             if (text || d.Contains("char") || d.Contains("text") || (!any && d == ""))
             {
@@ -282,7 +274,7 @@ namespace SqlServerStandIn
             {
                 return ColumnType.Float;
             }
-            return big || d == "bigint" ? ColumnType.BigInt : ColumnType.Int;
+            return ColumnType.Int;
         }
     }
 }

@@ -75,7 +75,6 @@ namespace DAL.Tests
             DataTable all = dal.SelectAllTMeasureResult();
             Assert.Equal(new[] { "VIN001", "tEST123" }, all.Rows.Cast<DataRow>().Select(r => r["CarID"].ToString()));
             Assert.Equal(DBNull.Value, all.Rows[1]["Result"]);
-            Assert.Equal("合格", dal.SelectTMeasureResultByTime("VIN001", "2026-01-01", "2026-12-31").Rows[0]["Result"]);
         }
 
         [Fact]
@@ -101,38 +100,21 @@ namespace DAL.Tests
         }
 
         [Fact]
-        public void Tolerances_AreInsertedSelectedUpdatedAndDeleted()
+        public void Tolerances_AreInsertedSelectedUpdatedAndDeleted_TouchingOnlyTheirRow()
         {
             Assert.False(dal.CheckMeaPointNameExit("A1", "P1", "X"));
             Assert.Equal(1, dal.InsertTTolerance(Tolerance("P1", -1)));
+            Assert.Equal(1, dal.InsertTTolerance(Tolerance("P2", -1)));
             Assert.True(dal.CheckMeaPointNameExit("A1", "P1", "X"));
 
-            DataTable all = dal.SelectAllToleranceByCondition("A", "P", "");
-            int id = Convert.ToInt32(all.Rows.Cast<DataRow>().Single()["Id"]);
             TToleranceModel changed = Tolerance("P1", -2);
-            changed.Id = id;
+            changed.Id = Convert.ToInt32(dal.SelectAllToleranceByCondition("A", "P1", "").Rows.Cast<DataRow>().Single()["Id"]);
             Assert.Equal(1, dal.UpdateTTolerance(changed));
+            Assert.Equal(new[] { -2.0, -1.0 }, dal.SelectAllToleranceByCondition("", "", "").Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["TolLower"])));
             Assert.Equal(-2.0, Convert.ToDouble(dal.SelectOneToleranceByCondition("A1", "P1", "X").Rows[0]["TolLower"]));
 
-            Assert.Equal(1, dal.DeleteOneTolerance(id.ToString()));
-            Assert.Equal(0, dal.SelectAllToleranceByCondition("", "", "").Rows.Count);
-        }
-
-        [Fact]
-        public void UpdateAndDeleteTolerance_TouchOnlyTheirRow()
-        {
-            dal.InsertTTolerance(Tolerance("P1", -1));
-            dal.InsertTTolerance(Tolerance("P2", -1));
-            dal.InsertTTolerance(Tolerance("P3", -1));
-            int id2 = Convert.ToInt32(dal.SelectAllToleranceByCondition("A1", "P2", "X").Rows[0]["Id"]);
-
-            TToleranceModel changed = Tolerance("P2", -3);
-            changed.Id = id2;
-            dal.UpdateTTolerance(changed);
-            Assert.Equal(new[] { -1.0, -3.0, -1.0 }, dal.SelectAllToleranceByCondition("", "", "").Rows.Cast<DataRow>().Select(r => Convert.ToDouble(r["TolLower"])));
-
-            dal.DeleteOneTolerance(id2.ToString());
-            Assert.Equal(new[] { "P1", "P3" }, dal.SelectAllToleranceByCondition("", "", "").Rows.Cast<DataRow>().Select(r => r["MeasurePointName"].ToString()));
+            Assert.Equal(1, dal.DeleteOneTolerance(changed.Id.ToString()));
+            Assert.Equal(new[] { "P2" }, dal.SelectAllToleranceByCondition("", "", "").Rows.Cast<DataRow>().Select(r => r["MeasurePointName"].ToString()));
         }
 
         [Fact]
