@@ -72,13 +72,11 @@ namespace DAL
             }
         }
 
-        /// <summary>
-        /// The command is disposed but the connection is not closed here.
-        /// </summary>
         public static int ExecuteNonQuery(string cmdText, SqlParameter[] paras, CommandType ct)
         {
             int result = 0;
-            using (cmd = new SqlCommand(cmdText, GetConn()))
+            using (SqlConnection connection = GetConn())
+            using (cmd = new SqlCommand(cmdText, connection))
             {
                 cmd.CommandType = ct;
                 cmd.Parameters.AddRange(paras);
@@ -93,7 +91,9 @@ namespace DAL
             DataTable dt = new DataTable();
             cmd = new SqlCommand(cmdText, GetConn());
             cmd.CommandType = ct;
-            // CloseConnection closes the connection once the reader is disposed after Load.
+            // CloseConnection closes the connection once the reader is disposed after Load; the
+            // connection is disposed too when ExecuteReader throws.
+            using (cmd.Connection)
             using (sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
             {
                 dt.Load(sdr);
@@ -108,6 +108,7 @@ namespace DAL
             cmd = new SqlCommand(cmdText, GetConn());
             cmd.CommandType = ct;
             cmd.Parameters.AddRange(paras);
+            using (cmd.Connection)
             using (sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection))
             {
                 dt.Load(sdr);
@@ -117,12 +118,12 @@ namespace DAL
         }
 
         /// <summary>
-        /// The adapter reopens and closes the already open connection as Fill requires; the
-        /// connection from GetConn stays open afterwards.
+        /// The adapter leaves the already open connection from GetConn open; it is disposed on exit.
         /// </summary>
         public static DataSet ExecuteDs(string Sqlstr)
         {
-            using (SqlDataAdapter sda = new SqlDataAdapter(Sqlstr, GetConn()))
+            using (SqlConnection connection = GetConn())
+            using (SqlDataAdapter sda = new SqlDataAdapter(Sqlstr, connection))
             {
                 DataSet ds = new DataSet();
                 sda.Fill(ds);
@@ -175,8 +176,8 @@ namespace DAL
         public static int InsertMeasureDataToDB(DataTable InsertDT)
         {
             int Result = 1;
-            // The connection from GetConn is not closed when the bulk copy is disposed.
-            using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(SQLHelper.GetConn()))
+            using (SqlConnection connection = SQLHelper.GetConn())
+            using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(connection))
             {
                 try
                 {
@@ -207,7 +208,8 @@ namespace DAL
         public static int InsertRangeDataToDB(DataTable InsertDT)
         {
             int Result = 1;
-            using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(SQLHelper.GetConn()))
+            using (SqlConnection connection = SQLHelper.GetConn())
+            using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(connection))
             {
                 try
                 {
@@ -233,7 +235,8 @@ namespace DAL
 
         public static void TWorkpieceListToSQLServer(DataTable InsertDT)
         {
-            using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(SQLHelper.GetConn()))
+            using (SqlConnection connection = SQLHelper.GetConn())
+            using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(connection))
             {
                 try
                 {
@@ -258,7 +261,8 @@ namespace DAL
         {
             try
             {
-                using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(SQLHelper.GetConn()))
+                using (SqlConnection connection = SQLHelper.GetConn())
+                using (SqlBulkCopy sqlbulkcopy = new SqlBulkCopy(connection))
                 {
                     sqlbulkcopy.DestinationTableName = strDBTableName;
                     // NotifyAfter equals the row count, so SqlRowsCopied would fire once at the

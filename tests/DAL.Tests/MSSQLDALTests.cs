@@ -11,6 +11,7 @@ namespace DAL.Tests
     /// <summary>
     /// Each test starts the SQL Server stand-in of stubs/ on a free port over a new database file,
     /// points SQLHelper at it and applies sql/SqlServer.sql, as a DBA's script would be run.
+    /// A pool of one connection makes a call that keeps its connection open fail the next call.
     /// </summary>
     public class MSSQLDALTests : IDisposable
     {
@@ -20,7 +21,7 @@ namespace DAL.Tests
         public MSSQLDALTests()
         {
             int port = SqlServerStandIn.Program.Start(0, file);
-            SQLHelper.connStr = "Data Source=127.0.0.1," + port + ";Initial Catalog=Measure;User ID=sa;Password=test;";
+            SQLHelper.connStr = "Data Source=127.0.0.1," + port + ";Initial Catalog=Measure;User ID=sa;Password=test;Max Pool Size=1;Connect Timeout=3;";
             SQLHelper.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "SqlServer.sql")), CommandType.Text);
         }
 
@@ -215,6 +216,7 @@ namespace DAL.Tests
             Assert.Equal(2, ds.Tables.Count);
             Assert.Equal(2, ds.Tables[0].Rows.Count);
             Assert.Equal("empty", ds.Tables[1].Rows[0][0]);
+
         }
 
         [Fact]
