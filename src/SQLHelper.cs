@@ -240,7 +240,7 @@ namespace DAL
             {
                 try
                 {
-                    // Failures are only written to the console; the caller is not told.
+                    // Failures are written to the console and thrown on to the caller.
                     sqlbulkcopy.DestinationTableName = "TWorkpieceList";
                     sqlbulkcopy.ColumnMappings.Add("WorkpieceID", "WorkpieceID");
                     sqlbulkcopy.ColumnMappings.Add("DrawerID", "DrawerID");
@@ -253,6 +253,7 @@ namespace DAL
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message);
+                    throw;
                 }
             }
         }

@@ -242,6 +242,8 @@ namespace DAL.Tests
             DataTable workpieces = Table("WorkpieceID", "DrawerID", "WorkpieceType", "TrayType", "WorkpieceStatus", "WorkpiecePos");
             workpieces.Rows.Add("W1", "D1", "T1", "Tray1", "new", "1");
             SQLHelper.TWorkpieceListToSQLServer(workpieces);
+            workpieces.Columns.Remove("TrayType");
+            Assert.Throws<InvalidOperationException>(() => SQLHelper.TWorkpieceListToSQLServer(workpieces));
 
             // By ordinal the first column meets Id, whose value the server generates.
             DataTable byOrdinal = Table("Id", "WorkpieceID", "DrawerID", "WorkpieceType", "TrayType", "WorkpieceStatus", "WorkpiecePos");
