@@ -8,11 +8,13 @@ namespace DAL
     public class SQLHelper
     {
         /// <summary>
-        /// Shared static state: each call replaces conn and cmd, so concurrent calls from different
-        /// threads interfere.
+        /// Per-thread state: each call replaces conn and cmd of its own thread only.
         /// </summary>
+        [ThreadStatic]
         private static SqlConnection conn = null;
+        [ThreadStatic]
         private static SqlCommand cmd = null;
+        [ThreadStatic]
         private static SqlDataReader sdr = null;
         public static string connStr = "";
 
@@ -63,8 +65,6 @@ namespace DAL
             }
             finally
             {
-                // Closes the shared field, which may already point to a newer connection opened by
-                // another call.
                 if (conn.State == ConnectionState.Open)
                 {
                     conn.Close(); //关闭数据库连接
@@ -153,7 +153,7 @@ namespace DAL
         }
 
         /// <summary>
-        /// Uses its own connection, disposed on exit, independent of the shared conn.
+        /// Uses its own connection, disposed on exit, independent of the conn field.
         /// </summary>
         public static DataSet RunProcedure(string storedProcName, SqlParameter[] parameters, string tableName)
         {

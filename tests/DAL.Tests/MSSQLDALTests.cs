@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DAL;
 using Xunit;
 
@@ -217,6 +218,16 @@ namespace DAL.Tests
             Assert.Equal(2, ds.Tables[0].Rows.Count);
             Assert.Equal("empty", ds.Tables[1].Rows[0][0]);
 
+            // Calls on two threads at once keep to their own connection and command.
+            Parallel.For(0, 2, thread =>
+            {
+                for (int i = 0; i < 20; i++)
+                {
+                    SQLHelper.ExecuteNonQuery("insert into TTempSaveVIN (CarVIN) values ('VIN003')", CommandType.Text);
+                    SQLHelper.ExecuteQuery("select CarVIN from TTempSaveVIN", CommandType.Text);
+                }
+            });
+            Assert.Equal(42, SQLHelper.ExecuteQuery("select CarVIN from TTempSaveVIN", CommandType.Text).Rows.Count);
         }
 
         [Fact]
