@@ -27,7 +27,6 @@ namespace DAL
 
         public DataTable SelectAllTMeasureData()
         {
-            DataTable dt1 = new DataTable();
             string sql2 = "select * from   TMeasureData";
             return SQLiteHelper.ExecuteDataTable(sql2);
         }
@@ -79,8 +78,6 @@ namespace DAL
 
         public DataTable SelectTMeasureDataByCarIDAndTime(string strCarID, string strStartTime, string strEndTime)
         {
-            DataTable dt1 = new DataTable();
-
             // MeasureDate is compared as text, so the start and end strings must use the same
             // sortable format as stored dates; both bounds are inclusive.
             string sql2 = "select CarID, MeasPointName,DimensionName,NormalValue ,LowerTolVal,UpperTolVal,MeasureValue, MeasureDate, MeasureItemResult from   TMeasureData " +
@@ -90,20 +87,17 @@ namespace DAL
 
         public DataTable SelectTMeasureDataByCarIDAndMPN(string strCarID, string strMeaPointName)
         {
-            DataTable dt1 = new DataTable();
             string sql2 = "select  MeasPointName,DimensionName,LowerTolVal,UpperTolVal,MeasureValue,  MeasureItemResult from   TMeasureData " +
                           "where CarID like '%" + SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%'";
             return SQLiteHelper.ExecuteDataTable(sql2);
         }
         public DataTable SelectAllTMeasureResult()
         {
-            DataTable dt1 = new DataTable();
             string sql2 = "select * from   TMeasureResult";
             return SQLiteHelper.ExecuteDataTable(sql2);
         }
         public DataTable SelectTMeasureResultByTime(string strCarID, string strStartTime, string strEndTime)
         {
-            DataTable dt1 = new DataTable();
             // Any Result other than 1, including null, is shown as 不合格.
             string sql2 = "select CarID,SumMeasureItems,GoodMeasureItems,NoGoodMeasureItems,RejectMeasureItems,FPY,MeasureDate,case Result when 1 then '合格' else '不合格' end as Result from   TMeasureResult  " +
                           "where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'";
@@ -112,24 +106,20 @@ namespace DAL
 
         public string SelectMaintenanceStation3VIN( )
         {
-            DataTable dt1 = new DataTable();
             string sql2 = "select  Station3PartID from   MaintenanceInfo where Id=1";
             // Throws if row Id=1 is missing; a database null comes back as an empty string.
-            string ss=SQLiteHelper.ExecuteDataTable(sql2).Rows[0][0].ToString();
-            return ss;
+            return SQLiteHelper.ExecuteDataTable(sql2).Rows[0][0].ToString();
         }
 
         //公差信息表
         public DataTable SelectAllToleranceByCondition(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            DataTable dt1 = new DataTable();
             string sql2 = "select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance " +
                           "where CarType like '%" + SqlText(strCartType) + "%' and MeasurePointName like  '%" + SqlText(strMeaPointName) + "%' and DimensionName like '%" + SqlText(strDimensionName) + "%'";
             return SQLiteHelper.ExecuteDataTable(sql2);
         }
         public DataTable SelectOneToleranceByCondition(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            DataTable dt1 = new DataTable();
             // Exact match on all three keys; the table may hold several rows for one key, since
             // inserts do not check for duplicates.
             string sql2 = "select TolLower,TolUpper from   TTolerance " +
@@ -138,10 +128,9 @@ namespace DAL
         }
         public bool CheckMeaPointNameExit(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            DataTable dt1 = new DataTable();
             string sql2 = "select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance " +
                           "where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) + "'";
-            dt1 = SQLiteHelper.ExecuteDataTable(sql2);
+            DataTable dt1 = SQLiteHelper.ExecuteDataTable(sql2);
 
             // Callers should check this before InsertTTolerance to avoid duplicate car type, point
             // and dimension combinations.
@@ -313,12 +302,10 @@ namespace DAL
         public int updateMaintence1To2(out string strCarID)
         {
      
-            DataTable dt1 = new DataTable();
             // With no where clause this reads the first row returned, which assumes
             // MaintenanceInfo holds only the Id=1 row.
             string sqlstr = "Select Station1PartID from MaintenanceInfo";
-            string st = "";
-            st = SQLiteHelper.ExecuteDataTable(sqlstr).Rows[0][0].ToString();
+            string st = SQLiteHelper.ExecuteDataTable(sqlstr).Rows[0][0].ToString();
             strCarID = st;
             // The test is case-insensitive and matches a substring, so a VIN that contains "empty"
             // also counts as a free station.
@@ -345,10 +332,8 @@ namespace DAL
         /// </summary>
         public int updateMaintence2To3(out string strCarID)
         {
-            DataTable dt1 = new DataTable();
             string sqlstr = "Select Station2PartID from MaintenanceInfo";
-            string st = "";
-            st = SQLiteHelper.ExecuteDataTable(sqlstr).Rows[0][0].ToString();
+            string st = SQLiteHelper.ExecuteDataTable(sqlstr).Rows[0][0].ToString();
             strCarID = st;
             if (st.ToLower().Contains("empty"))
             {
