@@ -52,8 +52,7 @@ namespace DAL
         /// </summary>
         public string SelectOneMeasureValueByCondition(string strCarID, string strMeaPointName, string strDimensionName = "G")
         {
-            DataTable dt = new DataTable();
-            dt = SQLHelper.ExecuteQuery("select MeasureValue from   TMeasureData where CarID = '" + SqlText(strCarID) + "' and MeasPointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '"+ SqlText(strDimensionName) +"'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select MeasureValue from   TMeasureData where CarID = '" + SqlText(strCarID) + "' and MeasPointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '"+ SqlText(strDimensionName) +"'", CommandType.Text);
             // Only a unique match counts. Zero rows and duplicate rows both return the sentinel
             // "NoFind", so callers cannot tell those two cases apart.
             if(dt.Rows.Count == 1)
@@ -108,55 +107,49 @@ namespace DAL
 
         public DataTable SelectTMeasureDataByCarIDAndTime(string strCarID,string strStartTime, string strEndTime)
         {
-            DataTable dt = new DataTable();
             // The CarID filter is a substring match, so "123" also matches "A1234". Both time
             // bounds are inclusive, and their strings must be in a date format SQL Server can
             // convert.
-            dt = SQLHelper.ExecuteQuery("select CarID, MeasPointName,DimensionName,NormalValue ,LowerTolVal,UpperTolVal,MeasureValue, MeasureDate, MeasureItemResult from   TMeasureData where CarID like '%" +
-                                        SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select CarID, MeasPointName,DimensionName,NormalValue ,LowerTolVal,UpperTolVal,MeasureValue, MeasureDate, MeasureItemResult from   TMeasureData where CarID like '%" +
+                                                  SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'", CommandType.Text);
             return dt;
         }
         public DataTable SelectTMeasureDataByCarIDAndMPN(string strCarID, string strMeaPointName)
         {
-            DataTable dt = new DataTable();
             // The COLLATE clause applies to the MeasPointName comparison only. It is case
             // sensitive and width sensitive but accent insensitive, so "p1" does not match "P1".
-            dt = SQLHelper.ExecuteQuery("select  MeasPointName,DimensionName,LowerTolVal,UpperTolVal,MeasureValue,  MeasureItemResult,Remark from   TMeasureData where CarID like '%" +
-                                        SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%' COLLATE Chinese_PRC_CS_AI_WS ", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  MeasPointName,DimensionName,LowerTolVal,UpperTolVal,MeasureValue,  MeasureItemResult,Remark from   TMeasureData where CarID like '%" +
+                                                  SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%' COLLATE Chinese_PRC_CS_AI_WS ", CommandType.Text);
             return dt;
         }
 
         public DataTable SelectMeasureItems(string strCarID, string strMeaPointName)
         {
-            DataTable dt = new DataTable();
             // Uses the same filters and collation as SelectTMeasureDataByCarIDAndMPN. It returns
             // each matching point name once.
-            dt = SQLHelper.ExecuteQuery("select  distinct MeasPointName from   TMeasureData where CarID like '%" +
-                                        SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%' COLLATE Chinese_PRC_CS_AI_WS ", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  distinct MeasPointName from   TMeasureData where CarID like '%" +
+                                                  SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%' COLLATE Chinese_PRC_CS_AI_WS ", CommandType.Text);
             return dt;
         }
 
         public DataTable SelectAllTMeasureResult()
         {
-            DataTable dt = new DataTable();
-            dt = SQLHelper.ExecuteQuery("select * from   TMeasureResult", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select * from   TMeasureResult", CommandType.Text);
             return dt;
         }
         public DataTable SelectTMeasureResultByTime(string strCarID, string strStartTime, string strEndTime)
         {
-            DataTable dt = new DataTable();
             // Result is turned into a display label: 1 gives '合格', and any other value, including
             // NULL, gives '不合格'. The column comes back as text, not as the stored number.
-            dt = SQLHelper.ExecuteQuery("select CarID,SumMeasureItems,GoodMeasureItems,NoGoodMeasureItems,RejectMeasureItems,FPY,MeasureDate,case Result when 1 then '合格' else '不合格' end as Result from   " +
-                                        "TMeasureResult  where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select CarID,SumMeasureItems,GoodMeasureItems,NoGoodMeasureItems,RejectMeasureItems,FPY,MeasureDate,case Result when 1 then '合格' else '不合格' end as Result from   " +
+                                                  "TMeasureResult  where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'", CommandType.Text);
             return dt;
         }
         public string SelectMaintenanceStation7VIN()
         {
-            DataTable dt = new DataTable();
             // MaintenanceInfo is read as a single row with Id=1. If that row is missing, Rows[0]
             // throws.
-            dt = SQLHelper.ExecuteQuery("select  Station7PartID from   MaintenanceInfo where Id=1", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  Station7PartID from   MaintenanceInfo where Id=1", CommandType.Text);
             return dt.Rows[0][0].ToString();
         }
         /// <summary>
@@ -165,7 +158,6 @@ namespace DAL
         /// </summary>
         public string SelectMaintenanceStationVINbyStationNo(int sno)
         {
-            DataTable dt = new DataTable();
             string strsql = "";
             switch (sno)
             {
@@ -197,7 +189,7 @@ namespace DAL
             }
             else
             {
-                dt = SQLHelper.ExecuteQuery(strsql, CommandType.Text);
+                DataTable dt = SQLHelper.ExecuteQuery(strsql, CommandType.Text);
                 // A NULL column is reported as "empty", the same text that
                 // updateMaintenceInfoEmpty writes. Callers therefore see NULL and a cleared
                 // station the same way.
@@ -216,44 +208,39 @@ namespace DAL
         }
         public DataTable SelectAllToleranceByCondition(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            DataTable dt = new DataTable();
             // All three filters are substring matches. An empty argument leaves that column
             // effectively unfiltered, except that rows with NULL in that column are still
             // excluded.
-            dt = SQLHelper.ExecuteQuery("select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  " +
-                                        "Remark from   TTolerance where CarType like '%" +
-                                        SqlText(strCartType) + "%' and MeasurePointName like  '%" + SqlText(strMeaPointName) + "%' and DimensionName like '%" + SqlText(strDimensionName) + "%'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  " +
+                                                  "Remark from   TTolerance where CarType like '%" +
+                                                  SqlText(strCartType) + "%' and MeasurePointName like  '%" + SqlText(strMeaPointName) + "%' and DimensionName like '%" + SqlText(strDimensionName) + "%'", CommandType.Text);
             return dt;
         }
         public DataTable SelectAllRangeByCondition(string strCartType, string strMeaPointName)
         {
-            DataTable dt = new DataTable();
             // Substring match on CarType and RangeName. Note that the strMeaPointName argument
             // filters RangeName here.
-            dt = SQLHelper.ExecuteQuery("select  Id,CarType,RangeName,RangePoint,RangeLower,RangeUpper,  " +
-                                        "Remark from   TRange  where CarType like '%" +
-                                        SqlText(strCartType) + "%' and RangeName like  '%" + SqlText(strMeaPointName) + "%' ", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  Id,CarType,RangeName,RangePoint,RangeLower,RangeUpper,  " +
+                                                  "Remark from   TRange  where CarType like '%" +
+                                                  SqlText(strCartType) + "%' and RangeName like  '%" + SqlText(strMeaPointName) + "%' ", CommandType.Text);
             return dt;
         }
         //下限值，上限值的表格用这个
         public DataTable SelectOneToleranceByCondition(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            DataTable dt = new DataTable();
             // Exact-match lookup, unlike SelectAllToleranceByCondition. It may return zero rows or
             // several rows, and the caller decides how to handle each case.
-            dt = SQLHelper.ExecuteQuery("select TolLower,TolUpper from   TTolerance where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '"+ SqlText(strDimensionName) +"'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select TolLower,TolUpper from   TTolerance where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '"+ SqlText(strDimensionName) +"'", CommandType.Text);
             return dt;
         }
         public DataTable SelectRangeDatabyCarID(string strCarID)
         {
-            DataTable dt = new DataTable();
-            dt = SQLHelper.ExecuteQuery("select * from TRangeData where CarID = '"+ SqlText(strCarID) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select * from TRangeData where CarID = '"+ SqlText(strCarID) + "'", CommandType.Text);
             return dt;
         }
         public DataTable SelectRangeByCarType(string strCarType)
         {
-            DataTable dt = new DataTable();
-            dt = SQLHelper.ExecuteQuery("select RangeName,RangePoint,RangeLower,RangeUpper from TRange where CarType = '"+ SqlText(strCarType) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select RangeName,RangePoint,RangeLower,RangeUpper from TRange where CarType = '"+ SqlText(strCarType) + "'", CommandType.Text);
             return dt;
         }
 
@@ -263,9 +250,8 @@ namespace DAL
         /// </summary>
         public bool CheckMeaPointNameExit(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            DataTable dt = new DataTable();
-            dt = SQLHelper.ExecuteQuery("select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance where CarType = '" + SqlText(strCartType) + 
-                                        "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) +"'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance where CarType = '" + SqlText(strCartType) + 
+                                                  "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) +"'", CommandType.Text);
             if (dt.Rows.Count > 0)
             {
                 return true;
@@ -278,11 +264,10 @@ namespace DAL
         }
         public bool CheckRangeNameExit(string strCartType, string strRangeName)
         {
-            DataTable dt = new DataTable();
             // Existence test for the CarType and RangeName pair. Any count above zero returns
             // true.
-            dt = SQLHelper.ExecuteQuery("select  Id,CarType from   TRange where CarType = '" + SqlText(strCartType) +
-                                        "' and RangeName =  '" + SqlText(strRangeName) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select  Id,CarType from   TRange where CarType = '" + SqlText(strCartType) +
+                                                  "' and RangeName =  '" + SqlText(strRangeName) + "'", CommandType.Text);
             if (dt.Rows.Count > 0)
             {
                 return true;
@@ -295,11 +280,10 @@ namespace DAL
         }
         public string SelectVINByCSVVIN(string strCSVVIN)
         {
-            DataTable dt = new DataTable();
             // Suffix match only: a short VIN read from a CSV, such as "12345", finds a stored VIN
             // ending in "12345". When the suffix matches zero or several stored VINs, the method
             // returns "NoFind".
-            dt = SQLHelper.ExecuteQuery("select   CarVIN  from   TTempSaveVIN where CarVIN like '%" + SqlText(strCSVVIN) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select   CarVIN  from   TTempSaveVIN where CarVIN like '%" + SqlText(strCSVVIN) + "'", CommandType.Text);
             if (dt.Rows.Count == 1)
             {
                 return dt.Rows[0][0].ToString();
@@ -312,8 +296,7 @@ namespace DAL
 
         public int CheckMRVINExistOrNotByVIN(string strVIN)
         {
-            DataTable dt = new DataTable();
-            dt = SQLHelper.ExecuteQuery("select   CarID  from   TMeasureResult where CarID = '" + SqlText(strVIN) + "'", CommandType.Text);
+            DataTable dt = SQLHelper.ExecuteQuery("select   CarID  from   TMeasureResult where CarID = '" + SqlText(strVIN) + "'", CommandType.Text);
             // Returns 1 only for exactly one result row. No rows and duplicate rows both return 0.
             if (dt.Rows.Count == 1)
             {
@@ -330,7 +313,7 @@ namespace DAL
         {
             // A null VIN is stored as an empty string, not as NULL.
             SqlParameter[] parameters = {
-                                        new SqlParameter("@CarVIN",(object)(strVIN ?? "")),
+                                        new SqlParameter("@CarVIN",strVIN ?? ""),
             };
             int iIndex = SQLHelper.ExecuteNonQuery("insert into TTempSaveVIN (CarVIN) values (@CarVIN)", parameters, CommandType.Text);
             return iIndex;
@@ -492,7 +475,7 @@ namespace DAL
                     break;
             }
             SqlParameter[] parameters = {
-                                        new SqlParameter("@PartID",(object)(strPartID ?? "")),
+                                        new SqlParameter("@PartID",strPartID ?? ""),
             };
            
             int iIndex = SQLHelper.ExecuteNonQuery(strsql, parameters, CommandType.Text);
@@ -504,7 +487,7 @@ namespace DAL
         public int DeleteOneTolerance(string strObjIDPk)
         {
             SqlParameter[] parameters = {
-                                        new SqlParameter("@Id",(object)(strObjIDPk ?? "")),
+                                        new SqlParameter("@Id",strObjIDPk ?? ""),
             };
             int iIndex = SQLHelper.ExecuteNonQuery("delete from TTolerance where Id = @Id", parameters, CommandType.Text);
             return iIndex;
@@ -512,7 +495,7 @@ namespace DAL
         public int DeleteOneRange(string strObjIDPk)
         {
             SqlParameter[] parameters = {
-                                        new SqlParameter("@Id",(object)(strObjIDPk ?? "")),
+                                        new SqlParameter("@Id",strObjIDPk ?? ""),
             };
             int iIndex = SQLHelper.ExecuteNonQuery("delete from TRange where Id = @Id", parameters, CommandType.Text);
             return iIndex;
@@ -520,7 +503,7 @@ namespace DAL
         public int DeleteRangeData(string strCarID)
         {
             SqlParameter[] parameters = {
-                                        new SqlParameter("@CarID",(object)(strCarID ?? "")),
+                                        new SqlParameter("@CarID",strCarID ?? ""),
             };
             // Removes every range data row for the CarID, not just one.
             int iIndex = SQLHelper.ExecuteNonQuery("delete from TRangeData where CarID = @CarID", parameters, CommandType.Text);
@@ -529,7 +512,7 @@ namespace DAL
         public int DeleteOneTTempVIN(string strVIN)
         {
             SqlParameter[] parameters = {
-                                        new SqlParameter("@CarVIN",(object)(strVIN ?? "")),
+                                        new SqlParameter("@CarVIN",strVIN ?? ""),
             };
             // Removes every temporary row holding this exact VIN, so duplicates saved by InsertVIN
             // are all cleared.
