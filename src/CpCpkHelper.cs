@@ -88,19 +88,19 @@ namespace DAL
 
         public static List<double> GetCpList(List<string> data, double USL, double LSL)
         {
-            //{CpWeak, CpkUpp, CpkLow, Cpk }
-            double d2 = GetR_S_(data)[0] / CpCpkHelper.d2;
-            double CpWeak = (USL - LSL) / (6 * d2);
+            //{Cp, CpkUpp, CpkLow, Cpk }
+            double sigma = GetR_S_(data)[0] / d2;
+            double Cp = (USL - LSL) / (6 * sigma);
             // The average is taken after GetR_S_ has already trimmed the list, so it excludes the
             // partial last subgroup.
             double Average = GetAverage(data);
 
-            double CpkUpp = (USL - Average) / (3 * d2);
+            double CpkUpp = (USL - Average) / (3 * sigma);
 
-            double CpkLow = (Average - LSL) / (3 * d2);
+            double CpkLow = (Average - LSL) / (3 * sigma);
             double Cpk = Math.Min(CpkUpp, CpkLow);
             // Order is {Cp, CpkUpp, CpkLow, Cpk}, unlike GetPpList, which swaps the middle two.
-            return new List<double> { CpWeak, CpkUpp, CpkLow, Cpk };
+            return new List<double> { Cp, CpkUpp, CpkLow, Cpk };
 
         }
 
@@ -108,7 +108,7 @@ namespace DAL
         {
             //Ppk计算，只要样本记录大于基数，默认算一组
 
-            //{CpWeak, CpkLow, CpkUpp, Cpk }
+            //{Pp, PpkLow, PpkUpp, Ppk }
             int RemoveData = data.Count() % SubGroup;
 
             // Also trims the caller's list to a multiple of SubGroup before taking the overall
@@ -119,17 +119,17 @@ namespace DAL
 
             double GA = GetAverage(data);
 
-            double CpWeak = (USL - LSL) / (6 * GS);
+            double Pp = (USL - LSL) / (6 * GS);
 
-            double CpkUpp = (USL - GA) / (3 * GS);
+            double PpkUpp = (USL - GA) / (3 * GS);
 
-            double CpkLow = (GA - LSL) / (3 * GS);
+            double PpkLow = (GA - LSL) / (3 * GS);
 
-            double Cpk = Math.Min(CpkLow, CpkUpp);
+            double Ppk = Math.Min(PpkLow, PpkUpp);
 
             // Order is {Pp, PpkLow, PpkUpp, Ppk}; callers indexing by position must follow this
             // order.
-            return new List<double> { CpWeak, CpkLow, CpkUpp, Cpk };
+            return new List<double> { Pp, PpkLow, PpkUpp, Ppk };
 
         }
 
@@ -182,8 +182,8 @@ namespace DAL
 
             if (interval == 0)
             {
-                var kkk = data.Min() + "-" + data.Min();
-                valueRange.Add(kkk);
+                var rangeLabel = data.Min() + "-" + data.Min();
+                valueRange.Add(rangeLabel);
             }
             else
             {
@@ -191,8 +191,8 @@ namespace DAL
                 {
                     // Labels are "low-high" strings, and the key also serves as the dictionary
                     // key. Negative values make the dash ambiguous.
-                    string kkk = (i * interval + data.Min()) + "-" + ((i + 1) * interval + data.Min());
-                    valueRange.Add(kkk);
+                    string rangeLabel = (i * interval + data.Min()) + "-" + ((i + 1) * interval + data.Min());
+                    valueRange.Add(rangeLabel);
                 }
             }
             //统计结果返回
