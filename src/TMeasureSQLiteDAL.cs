@@ -27,8 +27,8 @@ namespace DAL
 
         public DataTable SelectAllTMeasureData()
         {
-            string sql2 = "select * from   TMeasureData";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select * from   TMeasureData";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
 
         /// <summary>
@@ -38,17 +38,17 @@ namespace DAL
         /// <returns></returns>
         public bool CheckVINExistInDB(string strVIN)
         {
-            bool bb = false;
+            bool bCheck = false;
             string sql = "select Id from   TMeasureResult  where CarID = '" + SqlText(strVIN) + "'";
-            DataTable dt1 = SQLiteHelper.ExecuteDataTable(sql);
-            int iRowCount = dt1.Rows.Count;
+            DataTable dt = SQLiteHelper.ExecuteDataTable(sql);
+            int iRowCount = dt.Rows.Count;
             // Returns true only with two or more matching result rows, so a VIN with a single row
             // counts as absent.
             if (iRowCount >= 2)//由于初始值设为一条，因此这里要大于2
             {
-                bb = true;
+                bCheck = true;
             }
-            return bb;
+            return bCheck;
         }
 
         /// <summary>
@@ -80,61 +80,61 @@ namespace DAL
         {
             // MeasureDate is compared as text, so the start and end strings must use the same
             // sortable format as stored dates; both bounds are inclusive.
-            string sql2 = "select CarID, MeasPointName,DimensionName,NormalValue ,LowerTolVal,UpperTolVal,MeasureValue, MeasureDate, MeasureItemResult from   TMeasureData " +
-                          "where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select CarID, MeasPointName,DimensionName,NormalValue ,LowerTolVal,UpperTolVal,MeasureValue, MeasureDate, MeasureItemResult from   TMeasureData " +
+                         "where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
 
         public DataTable SelectTMeasureDataByCarIDAndMPN(string strCarID, string strMeaPointName)
         {
-            string sql2 = "select  MeasPointName,DimensionName,LowerTolVal,UpperTolVal,MeasureValue,  MeasureItemResult from   TMeasureData " +
-                          "where CarID like '%" + SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%'";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select  MeasPointName,DimensionName,LowerTolVal,UpperTolVal,MeasureValue,  MeasureItemResult from   TMeasureData " +
+                         "where CarID like '%" + SqlText(strCarID) + "%' and MeasPointName like  '%" + SqlText(strMeaPointName) + "%'";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
         public DataTable SelectAllTMeasureResult()
         {
-            string sql2 = "select * from   TMeasureResult";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select * from   TMeasureResult";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
         public DataTable SelectTMeasureResultByTime(string strCarID, string strStartTime, string strEndTime)
         {
             // Any Result other than 1, including null, is shown as 不合格.
-            string sql2 = "select CarID,SumMeasureItems,GoodMeasureItems,NoGoodMeasureItems,RejectMeasureItems,FPY,MeasureDate,case Result when 1 then '合格' else '不合格' end as Result from   TMeasureResult  " +
-                          "where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select CarID,SumMeasureItems,GoodMeasureItems,NoGoodMeasureItems,RejectMeasureItems,FPY,MeasureDate,case Result when 1 then '合格' else '不合格' end as Result from   TMeasureResult  " +
+                         "where CarID like '%" + SqlText(strCarID) + "%' and MeasureDate >= '" + SqlText(strStartTime) + "' and MeasureDate <= '" + SqlText(strEndTime) + "'";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
 
         public string SelectMaintenanceStation3VIN( )
         {
-            string sql2 = "select  Station3PartID from   MaintenanceInfo where Id=1";
+            string sql = "select  Station3PartID from   MaintenanceInfo where Id=1";
             // Throws if row Id=1 is missing; a database null comes back as an empty string.
-            return SQLiteHelper.ExecuteDataTable(sql2).Rows[0][0].ToString();
+            return SQLiteHelper.ExecuteDataTable(sql).Rows[0][0].ToString();
         }
 
         //公差信息表
         public DataTable SelectAllToleranceByCondition(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            string sql2 = "select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance " +
-                          "where CarType like '%" + SqlText(strCartType) + "%' and MeasurePointName like  '%" + SqlText(strMeaPointName) + "%' and DimensionName like '%" + SqlText(strDimensionName) + "%'";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance " +
+                         "where CarType like '%" + SqlText(strCartType) + "%' and MeasurePointName like  '%" + SqlText(strMeaPointName) + "%' and DimensionName like '%" + SqlText(strDimensionName) + "%'";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
         public DataTable SelectOneToleranceByCondition(string strCartType, string strMeaPointName, string strDimensionName)
         {
             // Exact match on all three keys; the table may hold several rows for one key, since
             // inserts do not check for duplicates.
-            string sql2 = "select TolLower,TolUpper from   TTolerance " +
-                          "where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) + "'";
-            return SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select TolLower,TolUpper from   TTolerance " +
+                         "where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) + "'";
+            return SQLiteHelper.ExecuteDataTable(sql);
         }
         public bool CheckMeaPointNameExit(string strCartType, string strMeaPointName, string strDimensionName)
         {
-            string sql2 = "select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance " +
-                          "where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) + "'";
-            DataTable dt1 = SQLiteHelper.ExecuteDataTable(sql2);
+            string sql = "select  Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,  Remark from   TTolerance " +
+                         "where CarType = '" + SqlText(strCartType) + "' and MeasurePointName =  '" + SqlText(strMeaPointName) + "' and DimensionName = '" + SqlText(strDimensionName) + "'";
+            DataTable dt = SQLiteHelper.ExecuteDataTable(sql);
 
             // Callers should check this before InsertTTolerance to avoid duplicate car type, point
             // and dimension combinations.
-            if (dt1.Rows.Count > 0)//表示测点尺寸存在
+            if (dt.Rows.Count > 0)//表示测点尺寸存在
                 return true;
             else
                 return false;
@@ -221,7 +221,7 @@ namespace DAL
         {
             // The row is chosen by Id written into the SQL text, so a null Id gives "where Id=",
             // which is invalid SQL; the @Id parameter does not appear in the statement.
-            string insertsql = @"update TTolerance set CarType=@CarType,MeasurePointName=@MeasurePointName,DimensionName=@DimensionName,TolLower=@TolLower,TolUpper=@TolUpper,CreateTime=@CreateTime,Remark=@Remark  where Id=" + ttm.Id.ToString();
+            string updatesql = @"update TTolerance set CarType=@CarType,MeasurePointName=@MeasurePointName,DimensionName=@DimensionName,TolLower=@TolLower,TolUpper=@TolUpper,CreateTime=@CreateTime,Remark=@Remark  where Id=" + ttm.Id.ToString();
 
             SQLiteParameter[] parameters = new SQLiteParameter[]{//Id,CarType,MeasurePointName,DimensionName,TolLower,TolUpper,CreateTime,Remark
                 new SQLiteParameter("@Id",ttm.Id),
@@ -232,7 +232,7 @@ namespace DAL
                 new SQLiteParameter("@TolUpper",ttm.TolUpper),
                 new SQLiteParameter("@CreateTime",ttm.CreateTime),
                 new SQLiteParameter("@Remark",ttm.Remark)};
-            return SQLiteHelper.ExecuteNonQuery(insertsql, parameters, System.Data.CommandType.Text);
+            return SQLiteHelper.ExecuteNonQuery(updatesql, parameters, System.Data.CommandType.Text);
 
         }
         #endregion
